@@ -123,3 +123,21 @@ internal sealed class DotSettings
         Outline.Register();
     }
 }
+
+/// <summary>Static: the configured gap or radius. Dynamic: it follows the weapon's spread.</summary>
+internal enum CrosshairMode
+{
+    Static,
+    Dynamic
+}
+
+/// <summary>The defaults a bars layer is bound with.</summary>
+internal struct BarsDefaults
+{
+    internal bool Enabled;
+    internal float Length;
+    internal float Thickness;
+    internal float Gap;
+    internal float GapMax;
+    internal Color32 Fill;
+}

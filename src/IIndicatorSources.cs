@@ -2,6 +2,18 @@ using RoR2;
 
 namespace RoR2CustomCrosshair;
 
+/// <summary>Fills the indicator channels of the bodies it handles.</summary>
+internal interface IIndicatorSource
+{
+    bool CanHandle(CharacterBody body);
+
+    void Sample(CharacterBody body, IndicatorFrame frame);
+}
+
+internal delegate bool ProgressReader(CharacterBody body, out float progress, out bool ready);
+
+internal delegate bool CountReader(CharacterBody body, out int current, out int maximum);
+
 internal sealed class IndicatorSourceResolver
 {
     private readonly IIndicatorSource[] _sources;

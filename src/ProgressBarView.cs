@@ -47,7 +47,7 @@ internal sealed class ProgressBarView
 
         Color fillColor = state.Ready ? settings.Ready.Value : settings.NotReady.Value;
 
-        if (settings.Mode.Value == BarMode.SlotAndFill)
+        if (settings.Mode.Value == ProgressBarMode.Dynamic)
         {
             bool horizontal = settings.Orientation.Value == BarOrientation.Horizontal;
             bool fillFromNegative = settings.FillFrom.Value == FillFrom.LeftOrBottom;

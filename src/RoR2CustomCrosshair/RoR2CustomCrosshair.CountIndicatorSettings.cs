@@ -54,7 +54,7 @@ namespace RoR2CustomCrosshair
             BarThickness = CrosshairConfig.BindFloat(config, section, "Bar Thickness", 3f, 1f, 30f,
                 "Bars: element thickness across its shape, in pixels at 1920x1080.");
 
-            NumberFormat = config.Bind(section, "Number Format", CountNumberFormat.Current,
+            NumberFormat = config.Bind(section, "Number Format", CountNumberFormat.CurrentOnly,
                 "Number: current count, or current / maximum.");
             FontSize = CrosshairConfig.BindFloat(config, section, "Font Size", 14f, 6f, MaxFontSize,
                 "Number: text size, in pixels at 1920x1080.");
@@ -79,5 +79,24 @@ namespace RoR2CustomCrosshair
             Fill.Register();
             Outline.Register();
         }
+    }
+
+    internal enum CountDisplayMode
+    {
+        Dots,
+        Number,
+        Bars
+    }
+
+    internal enum CountLayout
+    {
+        Horizontal,
+        Vertical
+    }
+
+    internal enum CountNumberFormat
+    {
+        CurrentOnly,
+        CurrentOfMaximum
     }
 }

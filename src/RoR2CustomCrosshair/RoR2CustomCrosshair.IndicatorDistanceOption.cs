@@ -19,4 +19,13 @@ namespace RoR2CustomCrosshair
             CrosshairConfig.AddFloatOption(distance, 0f, Max);
         }
     }
+
+    /// <summary>The mod-defined slots around the crosshair; IndicatorLayer indexes its slots with it.</summary>
+    internal enum IndicatorPlacement
+    {
+        Above,
+        Below,
+        Left,
+        Right
+    }
 }

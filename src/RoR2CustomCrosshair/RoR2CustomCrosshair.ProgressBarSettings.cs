@@ -76,4 +76,22 @@ namespace RoR2CustomCrosshair
             Outline.Register();
         }
     }
+
+    internal enum ProgressBarMode
+    {
+        Static,
+        Dynamic
+    }
+
+    internal enum BarOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+
+    internal enum FillFrom
+    {
+        LeftOrBottom,
+        RightOrTop
+    }
 }

@@ -60,4 +60,23 @@ namespace RoR2CustomCrosshair
             return _source != null && _source.TrySample(body, out sample);
         }
     }
+
+    /// <summary>What a sample's degrees are: nothing, a fixed cone, or the body's bloom.</summary>
+    internal enum SpreadKind
+    {
+        Zero,
+        Fixed,
+        Bloom
+    }
+
+    /// <summary>Samples the spread of the bodies it handles.</summary>
+    internal interface ISpreadSource
+    {
+        /// <summary>True when the renderer logs this source's samples.</summary>
+        bool LogSamples { get; }
+
+        bool CanHandle(RoR2.CharacterBody body);
+
+        bool TrySample(RoR2.CharacterBody body, out SpreadSample sample);
+    }
 }
