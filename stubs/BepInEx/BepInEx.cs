@@ -10,23 +10,19 @@ namespace BepInEx;
 [AttributeUsage(AttributeTargets.Class)]
 public class BepInPlugin : Attribute
 {
-    public BepInPlugin(string GUID, string Name, string Version) => (this.GUID, this.Name, this.Version) = (GUID, Name, Version);
+    public BepInPlugin(string GUID, string Name, string Version) => (this.GUID, this.Name) = (GUID, Name);
 
     public string GUID { get; }
     public string Name { get; }
-    public string Version { get; }
 }
 
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 public class BepInDependency : Attribute
 {
-    public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+    public enum DependencyFlags { HardDependency = 1 }
 
-    public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) =>
-        (this.DependencyGUID, this.Flags) = (DependencyGUID, Flags);
-
-    public string DependencyGUID { get; }
-    public DependencyFlags Flags { get; }
+    // Dependencies are not resolved here: the host loads the one plug-in.
+    public BepInDependency(string DependencyGUID, DependencyFlags Flags) { }
 }
 
 public static class Paths

@@ -20,8 +20,6 @@ public abstract class ConfigEntryBase
 
     public string GetSerializedValue() => Format(BoxedValue);
 
-    // Throws when the text can't be read as the setting's type.
-    public void SetSerializedValue(string value) => BoxedValue = Parse(value, SettingType);
 
     internal static string Format(object value) =>
         value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);

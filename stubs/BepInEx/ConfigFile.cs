@@ -106,8 +106,6 @@ public class ConfigDefinition
 
     public string Section { get; }
     public string Key { get; }
-
-    public override string ToString() => Section + "." + Key;
 }
 
 public class ConfigDescription

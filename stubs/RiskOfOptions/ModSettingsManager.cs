@@ -35,12 +35,11 @@ public static class ModSettingsManager
     }
 
     private static ModPage Page(string guid, string name) =>
-        _mods.TryGetValue(guid, out ModPage page) ? page : _mods[guid] = new ModPage { Guid = guid, Name = name };
+        _mods.TryGetValue(guid, out ModPage page) ? page : _mods[guid] = new ModPage { Name = name };
 }
 
 public sealed class ModPage
 {
-    public string Guid { get; internal set; }
     public string Name { get; internal set; }
     public string Description { get; internal set; }
     public Sprite Icon { get; internal set; }

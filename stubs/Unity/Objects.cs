@@ -61,8 +61,6 @@ public sealed class GameObject : Object
     internal readonly List<Component> components = new List<Component>();
     [SerializeField] private bool m_IsActive = true;
 
-    public GameObject() : this("New Game Object") { }
-
     public GameObject(string name, params Type[] components)
     {
         this.name = name;
@@ -191,8 +189,6 @@ public class Transform : Component, IEnumerable
     [SerializeField] private Vector3 m_LocalScale = Vector3.one;
 
     public Transform parent => parentTransform;
-    public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
     public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
     public virtual Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
@@ -302,7 +298,6 @@ public static class Time
 {
     public static float time { get; internal set; }
     public static float unscaledTime { get; internal set; }
-    public static float deltaTime { get; internal set; }
     public static int frameCount { get; internal set; }
 }
 
@@ -326,7 +321,6 @@ public static class StandInEngine
     /// <summary>Advances the clock, runs Update then LateUpdate, then rebuilds dirty graphics.</summary>
     public static void StepFrame(float deltaTime)
     {
-        Time.deltaTime = deltaTime;
         Time.time += deltaTime;
         Time.unscaledTime += deltaTime;
         Time.frameCount++;
@@ -340,16 +334,6 @@ public static class StandInEngine
         }
         foreach (UI.Graphic graphic in Engine.Live.OfType<UI.Graphic>().ToArray())
             graphic.RebuildIfDirty();
-    }
-
-    /// <summary>Destroys every object still alive, so a host can start over.</summary>
-    public static void DestroyAll()
-    {
-        foreach (Component component in Engine.Live.ToArray())
-        {
-            if (component.transform.parent == null)
-                Object.Destroy(component.gameObject);
-        }
     }
 }
 
