@@ -51,10 +51,12 @@ public sealed class Host
     {
         (string slot, string rest) = Split(spec, '=');
         (string state, string stock) = Split(rest, ':');
-        GenericSkill skill = slot == "Primary2"
-            ? Body.GetComponents<GenericSkill>().FirstOrDefault(s => s.skillName == slot) ?? Body.gameObject.AddComponent<GenericSkill>()
-            : Body.skillLocator.GetSkill(Enum.Parse<SkillSlot>(slot));
-        skill.skillName = slot == "Primary2" ? slot : skill.skillName;
+        GenericSkill skill = slot == "Primary2" ? SecondWeapon() : Body.skillLocator.GetSkill(Enum.Parse<SkillSlot>(slot));
+        if (skill == null)
+        {
+            skill = Body.gameObject.AddComponent<GenericSkill>();
+            skill.skillName = slot;
+        }
         skill.skillDef = StandInContent.SkillDefFor(StateType(state));
         if (stock != null)
         {
@@ -64,6 +66,8 @@ public sealed class Host
         }
         return skill;
     }
+
+    private GenericSkill SecondWeapon() => Body.GetComponents<GenericSkill>().FirstOrDefault(s => s.skillName == "Primary2");
 
     /// <summary>"Machine=StateType[,field=value...]": the fields are configured for the type, then the state is entered.</summary>
     public EntityStates.EntityState State(string spec)
@@ -78,7 +82,7 @@ public sealed class Host
         }
         machine.state = EntityStateCatalog.InstantiateState(type);
         if (machine.state is EntityStates.Toolbot.ToolbotDualWieldBase powerMode)
-            powerMode.primary2Slot = Body.GetComponents<GenericSkill>().FirstOrDefault(s => s.skillName == "Primary2");
+            powerMode.primary2Slot = SecondWeapon();
         return machine.state;
     }
 

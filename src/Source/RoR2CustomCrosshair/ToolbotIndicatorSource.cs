@@ -1,3 +1,4 @@
+using System;
 using EntityStates.Toolbot;
 using RoR2;
 
@@ -5,62 +6,62 @@ namespace RoR2CustomCrosshair
 {
     /// <summary>
     /// MUL-T: the Scrap Launcher's stock as a count and the Rebar Puncher's readiness as progress, for its active
-    /// weapon and, in Power Mode, its second one. Channels are packed in that order.
+    /// weapon and, in Power Mode, its second one. A table like the other survivors', so channels pack the same way.
     /// </summary>
     internal sealed class ToolbotIndicatorSource : IIndicatorSource
     {
-        private const string ToolbotBodyName = "ToolbotBody";
-
         private static readonly BodyStateMachine Body = new BodyStateMachine("Body");
         private static readonly IndicatorReaders.SkillMatcher ScrapLauncher = new IndicatorReaders.SkillMatcher(new[] { typeof(FireGrenadeLauncher) });
         private static readonly IndicatorReaders.SkillMatcher RebarPuncher = new IndicatorReaders.SkillMatcher(new[] { typeof(FireSpear) });
 
-        private BodyIndex _bodyIndex = BodyIndex.None;
-
-        public bool CanHandle(CharacterBody body)
+        private readonly TableIndicatorSource _table = new TableIndicatorSource("MUL-T", "ToolbotBody", new[]
         {
-            if (_bodyIndex == BodyIndex.None)
+            new ProgressRule("Rebar Puncher readiness", Readiness(ActiveWeapon)),
+            new ProgressRule("Rebar Puncher readiness (Power Mode)", Readiness(PowerModeWeapon)),
+        }, new[]
+        {
+            new CountRule("Scrap Launcher stock", Stock(ActiveWeapon)),
+            new CountRule("Scrap Launcher stock (Power Mode)", Stock(PowerModeWeapon)),
+        });
+
+        public bool CanHandle(CharacterBody body) => _table.CanHandle(body);
+
+        public void Sample(CharacterBody body, IndicatorFrame frame) => _table.Sample(body, frame);
+
+        private static GenericSkill ActiveWeapon(CharacterBody body) => IndicatorReaders.Skill(body, SkillSlot.Primary);
+
+        private static GenericSkill PowerModeWeapon(CharacterBody body)
+            => Body.StateOf(body) is ToolbotDualWieldBase powerMode ? powerMode.primary2Slot : null;
+
+        private static CountReader Stock(Func<CharacterBody, GenericSkill> weapon) => (CharacterBody body, out int current, out int maximum) =>
+        {
+            GenericSkill skill = weapon(body);
+            if (skill != null && ScrapLauncher.Accepts(skill.skillDef))
             {
-                _bodyIndex = BodyCatalog.FindBodyIndex(ToolbotBodyName);
-                if (_bodyIndex == BodyIndex.None)
-                {
-                    return false;
-                }
+                current = skill.stock;
+                maximum = skill.maxStock;
+                return true;
             }
 
-            return body.bodyIndex == _bodyIndex;
-        }
+            current = maximum = 0;
+            return false;
+        };
 
-        public void Sample(CharacterBody body, IndicatorFrame frame)
+        /// <summary>Ready at one stock, else how far the recharge has run.</summary>
+        private static ProgressReader Readiness(Func<CharacterBody, GenericSkill> weapon) => (CharacterBody body, out float progress, out bool ready) =>
         {
-            GenericSkill[] weapons =
+            GenericSkill skill = weapon(body);
+            if (skill != null && RebarPuncher.Accepts(skill.skillDef))
             {
-                IndicatorReaders.Skill(body, SkillSlot.Primary),
-                Body.StateOf(body) is ToolbotDualWieldBase powerMode ? powerMode.primary2Slot : null
-            };
-
-            int count = 0;
-            int progress = 0;
-            foreach (GenericSkill weapon in weapons)
-            {
-                if (weapon == null)
-                {
-                    continue;
-                }
-
-                if (ScrapLauncher.Accepts(weapon.skillDef))
-                {
-                    frame.SetCount(count++, new CountIndicatorState(weapon.stock, weapon.maxStock));
-                }
-                else if (RebarPuncher.Accepts(weapon.skillDef))
-                {
-                    bool ready = weapon.stock >= 1;
-                    float recharged = weapon.finalRechargeInterval > 0f
-                        ? 1f - weapon.cooldownRemaining / weapon.finalRechargeInterval
-                        : 0f;
-                    frame.SetProgress(progress++, new ProgressIndicatorState(ready ? 1f : recharged, ready));
-                }
+                ready = skill.stock >= 1;
+                progress = ready ? 1f
+                    : skill.finalRechargeInterval > 0f ? 1f - skill.cooldownRemaining / skill.finalRechargeInterval : 0f;
+                return true;
             }
-        }
+
+            progress = 0f;
+            ready = false;
+            return false;
+        };
     }
 }
