@@ -94,7 +94,7 @@ public class ConfigFile
 
     internal void OnSettingChanged(ConfigEntryBase entry)
     {
-        SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
+        SettingChanged?.Invoke(this, new SettingChangedEventArgs());
         if (SaveOnConfigSet)
             Save();
     }
@@ -119,7 +119,4 @@ public class ConfigDescription
 
 public class SettingChangedEventArgs : EventArgs
 {
-    public SettingChangedEventArgs(ConfigEntryBase changedSetting) => ChangedSetting = changedSetting;
-
-    public ConfigEntryBase ChangedSetting { get; }
 }

@@ -76,8 +76,6 @@ public sealed class GameObject : Object
     }
 
     public Transform transform { get; }
-    public GameObject gameObject => this;
-    public bool activeSelf => m_IsActive;
     public bool activeInHierarchy => !destroyed && m_IsActive && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value)
@@ -148,9 +146,7 @@ public class Component : Object
 
     public T GetComponent<T>() => owner.GetComponent<T>();
     public T[] GetComponents<T>() => owner.GetComponents<T>();
-    public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
     public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
-    public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
 }
 
 public class Behaviour : Component

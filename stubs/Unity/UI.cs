@@ -16,8 +16,6 @@ namespace UnityEngine.UI
         public readonly List<Color32> colors = new List<Color32>();
         public readonly List<int> triangles = new List<int>();
 
-        public int currentVertCount => positions.Count;
-
         public void Clear()
         {
             positions.Clear();

@@ -65,7 +65,6 @@ public struct Vector3 : IEquatable<Vector3>
 
     public Vector3(float x, float y, float z = 0f) { this.x = x; this.y = y; this.z = z; }
 
-    public static Vector3 zero => new Vector3(0f, 0f, 0f);
     public static Vector3 one => new Vector3(1f, 1f, 1f);
     public float sqrMagnitude => x * x + y * y + z * z;
 

@@ -5,7 +5,7 @@ namespace EntityStates;
 
 public class EntityState { public RoR2.EntityStateMachine outer; }
 
-public class GenericBulletBaseState : EntityState { public float maxSpread, spreadYawScale, spreadPitchScale; public int bulletCount; }
+public class GenericBulletBaseState : EntityState { public float maxSpread, spreadYawScale = 1f, spreadPitchScale = 0.5f; public int bulletCount = 1; }
 
 public class GenericProjectileBaseState : EntityState { public float maxSpread; }
 

@@ -1,4 +1,4 @@
-// Stand-in for Risk of Rain 2 (EntityStates): the state machine a body runs its entity states on.
+// Stand-in for Risk of Rain 2 (RoR2): the state machine a body runs its entity states on.
 namespace RoR2;
 
 public class EntityStateMachine : UnityEngine.MonoBehaviour
