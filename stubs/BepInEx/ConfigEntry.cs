@@ -63,7 +63,7 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
             if (Equals(_value, value))
                 return;
             _value = value;
-            ConfigFile.OnSettingChanged(this);
+            ConfigFile.OnSettingChanged();
         }
     }
 

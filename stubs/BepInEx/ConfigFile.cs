@@ -92,7 +92,7 @@ public class ConfigFile
         File.WriteAllText(ConfigFilePath, text.ToString());
     }
 
-    internal void OnSettingChanged(ConfigEntryBase entry)
+    internal void OnSettingChanged()
     {
         SettingChanged?.Invoke(this, new SettingChangedEventArgs());
         if (SaveOnConfigSet)
