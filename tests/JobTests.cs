@@ -104,6 +104,25 @@ public class JobTests
         }
         Assert.Equal("RoR2CustomCrosshair_Bandit2Crosshair(Clone)",
             Session.Pick("Bandit2Body", host => host.Set("Count Indicator/Enabled=false")));
+
+        // A kept pip under a group that also holds other art: only the pip's branch stays.
+        using (new Session())
+        {
+            var vanilla = new GameObject("AmmoCrosshair", typeof(RectTransform), typeof(CrosshairController), typeof(HudElement));
+            var group = new GameObject("Ammo", typeof(RectTransform)).transform;
+            group.SetParent(vanilla.transform, false);
+            var pip = new GameObject("Stock1", typeof(RectTransform), typeof(UnityEngine.UI.Image));
+            pip.transform.SetParent(group, false);
+            ((RectTransform)pip.transform).anchoredPosition = new Vector2(0f, -32f);
+            new GameObject("Frame", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform.SetParent(group, false);
+            vanilla.GetComponent<CrosshairController>().skillStockSpriteDisplays = new[]
+            {
+                new CrosshairController.SkillStockSpriteDisplay { target = pip, skillSlot = SkillSlot.Primary, minimumStockCountToBeValid = 1 },
+            };
+            Transform kept = CrosshairPrefabFactory.BuildStockPreserving(vanilla, new GameObject("Holder").transform).transform.Find("Ammo");
+            Assert.True(kept.Find("Stock1").gameObject.activeInHierarchy);
+            Assert.False(kept.Find("Frame").gameObject.activeInHierarchy);
+        }
     }
 
     [Fact]

@@ -142,6 +142,7 @@ namespace RoR2CustomCrosshair
             HashSet<Transform> keep = new HashSet<Transform>();
             foreach (Transform kept in keptDisplays.Select(d => d.target.transform).Concat(keptSpread.Select(s => s.target)))
             {
+                keep.UnionWith(kept.gameObject.GetComponentsInChildren<Transform>(true));
                 for (Transform t = kept; t != null && t != cloneRoot; t = t.parent)
                 {
                     keep.Add(t);
@@ -313,9 +314,9 @@ namespace RoR2CustomCrosshair
 
         private static void HideVanillaVisuals(GameObject template, HashSet<Transform> keep)
         {
-            foreach (Transform child in template.transform)
+            foreach (Transform child in template.GetComponentsInChildren<Transform>(true))
             {
-                if (!keep.Contains(child))
+                if (child != template.transform && !keep.Contains(child))
                 {
                     child.gameObject.SetActive(false);
                 }
