@@ -60,7 +60,7 @@ namespace RoR2CustomCrosshair
             Sprite icon = ModIcon.Load();
             if (icon != null)
             {
-                ModSettingsManager.SetModIcon(icon, "com.example.ror2customcrosshair", "RoR2 Custom Crosshair");
+                ModSettingsManager.SetModIcon(icon, Plugin.PluginGuid, Plugin.PluginName);
             }
 
             ModSettingsManager.AddOption(new CheckBoxOption(Enabled));

@@ -237,8 +237,8 @@ internal static class CrosshairDisplayPolicy
         {
             built = Build(vanilla, v => CrosshairPrefabFactory.BuildOverlay(v, _holder, false));
             Plugin.Log.LogInfo(built != null
-                ? $"Phase C review: {vanilla.name} carries {suspect}; custom reticle overlaid, its spread art removed, everything else kept."
-                : $"Phase C review: {vanilla.name} carries {suspect}; overlay could not be built, vanilla crosshair kept.");
+                ? $"{vanilla.name} carries {suspect}; custom reticle overlaid, its spread art removed, everything else kept."
+                : $"{vanilla.name} carries {suspect}; overlay could not be built, vanilla crosshair kept.");
         }
         Classified[vanilla] = built;
         return built;
@@ -250,11 +250,10 @@ internal static class CrosshairDisplayPolicy
     {
         if (!CountSuperseded.TryGetValue(vanilla, out GameObject template))
         {
-            GameObject built = StockPreserving.ContainsKey(vanilla)
+            template = StockPreserving.ContainsKey(vanilla)
                 ? Build(vanilla, v => CrosshairPrefabFactory.BuildStockPreserving(v, _holder, false, false))
                     ?? _standardTemplate
                 : Build(vanilla, v => CrosshairPrefabFactory.BuildOverlay(v, _holder, true));
-            template = built;
             CountSuperseded[vanilla] = template;
             Plugin.Log.LogDebug(template != null
                 ? $"{vanilla.name}: count pips superseded by the Count Indicator ({template.name})."
@@ -354,7 +353,7 @@ internal static class CrosshairDisplayPolicy
             _genericSprintCrosshair = LegacyResourcesAPI.Load<GameObject>(GenericSprintCrosshairPath);
             if (_genericSprintCrosshair == null)
             {
-                Plugin.Log.LogWarning("Could not load 'Prefabs/Crosshair/SprintingCrosshair'; the vanilla sprint crosshair will be shown.");
+                Plugin.Log.LogWarning($"Could not load '{GenericSprintCrosshairPath}'; the vanilla sprint crosshair will be shown.");
             }
         }
         return _genericSprintCrosshair;
