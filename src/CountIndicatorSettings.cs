@@ -45,13 +45,13 @@ namespace RoR2CustomCrosshair
                 "Dots/Bars: a horizontal row or a vertical column.");
             Spacing = CrosshairConfig.BindFloat(config, section, "Spacing", 3f, 0f, MaxSpacing,
                 "Dots/Bars: gap between elements, in pixels at 1920x1080.");
-            DotSize = CrosshairConfig.BindFloat(config, section, "Dot Size", 4f, 1f, 30f,
+            DotSize = CrosshairConfig.BindFloat(config, section, "Dot Size", 4f, 1f, MaxDotSize,
                 "Dots: diameter, in pixels at 1920x1080.");
             BarShape = config.Bind(section, "Bar Shape", BarOrientation.Vertical,
                 "Bars: each element is a vertical or horizontal bar.");
             BarLength = CrosshairConfig.BindFloat(config, section, "Bar Length", 8f, 1f, MaxBarLength,
                 "Bars: element length along its shape, in pixels at 1920x1080.");
-            BarThickness = CrosshairConfig.BindFloat(config, section, "Bar Thickness", 3f, 1f, 30f,
+            BarThickness = CrosshairConfig.BindFloat(config, section, "Bar Thickness", 3f, 1f, MaxBarThickness,
                 "Bars: element thickness across its shape, in pixels at 1920x1080.");
 
             NumberFormat = config.Bind(section, "Number Format", CountNumberFormat.CurrentOnly,
@@ -70,10 +70,10 @@ namespace RoR2CustomCrosshair
             IndicatorDistance.Register(Distance);
             ModSettingsManager.AddOption(new ChoiceOption(Layout));
             CrosshairConfig.AddFloatOption(Spacing, 0f, MaxSpacing);
-            CrosshairConfig.AddFloatOption(DotSize, 1f, 30f);
+            CrosshairConfig.AddFloatOption(DotSize, 1f, MaxDotSize);
             ModSettingsManager.AddOption(new ChoiceOption(BarShape));
             CrosshairConfig.AddFloatOption(BarLength, 1f, MaxBarLength);
-            CrosshairConfig.AddFloatOption(BarThickness, 1f, 30f);
+            CrosshairConfig.AddFloatOption(BarThickness, 1f, MaxBarThickness);
             ModSettingsManager.AddOption(new ChoiceOption(NumberFormat));
             CrosshairConfig.AddFloatOption(FontSize, 6f, MaxFontSize);
             Fill.Register();

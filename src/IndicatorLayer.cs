@@ -9,15 +9,15 @@ internal sealed class IndicatorLayer
     private static readonly string[] CountNames = { "Count1", "Count2" };
     private const float StackSpacing = 6f;
 
-    private readonly ProgressBarView[] _progress = new ProgressBarView[2];
-    private readonly CountIndicatorView[] _counts = new CountIndicatorView[2];
+    private readonly ProgressBarView[] _progress = new ProgressBarView[IndicatorFrame.Channels];
+    private readonly CountIndicatorView[] _counts = new CountIndicatorView[IndicatorFrame.Channels];
 
     // Next free distance from the centre, per placement.
     private readonly float[] _slotDistance = new float[4];
 
     internal IndicatorLayer(Transform layer)
     {
-        for (var i = 0; i < 2; i++)
+        for (var i = 0; i < IndicatorFrame.Channels; i++)
         {
             _progress[i] = new ProgressBarView(layer.Find(ProgressNames[i]));
             _counts[i] = new CountIndicatorView(layer.Find(CountNames[i]));
@@ -45,7 +45,7 @@ internal sealed class IndicatorLayer
             _slotDistance[i] = 0f;
         float spacing = frame.WholePixels(StackSpacing);
 
-        for (var channel = 0; channel < 2; channel++)
+        for (var channel = 0; channel < IndicatorFrame.Channels; channel++)
         {
             ProgressIndicatorState state = data.Progress[channel];
             if (!state.Active || !progress.Enabled.Value)
@@ -59,7 +59,7 @@ internal sealed class IndicatorLayer
                 Take(frame, progress.Placement.Value, progressStart, size, spacing));
         }
 
-        for (var channel = 0; channel < 2; channel++)
+        for (var channel = 0; channel < IndicatorFrame.Channels; channel++)
         {
             CountIndicatorState state = data.Counts[channel];
             if (!state.Active || !counts.Enabled.Value)

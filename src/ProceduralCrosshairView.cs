@@ -29,12 +29,12 @@ namespace RoR2CustomCrosshair
         private void Awake()
         {
             _rect = (RectTransform)transform;
-            _root = (RectTransform)transform.Find("ProceduralCrosshair");
-            _circle = new CircleLayer(_root, "Circle", CrosshairConfig.Circle);
-            _outerBars = new BarsLayer(_root, "OuterBars", CrosshairConfig.OuterBars);
-            _innerBars = new BarsLayer(_root, "InnerBars", CrosshairConfig.InnerBars);
-            _centerDot = new CenterDotLayer(_root, "CenterDot", CrosshairConfig.CenterDot);
-            Transform panelTransform = _root.Find("Indicators");
+            _root = (RectTransform)transform.Find(CrosshairPrefabFactory.ProceduralRootName);
+            _circle = new CircleLayer(_root, CrosshairPrefabFactory.CircleLayerName, CrosshairConfig.Circle);
+            _outerBars = new BarsLayer(_root, CrosshairPrefabFactory.OuterBarsLayerName, CrosshairConfig.OuterBars);
+            _innerBars = new BarsLayer(_root, CrosshairPrefabFactory.InnerBarsLayerName, CrosshairConfig.InnerBars);
+            _centerDot = new CenterDotLayer(_root, CrosshairPrefabFactory.CenterDotLayerName, CrosshairConfig.CenterDot);
+            Transform panelTransform = _root.Find(CrosshairPrefabFactory.IndicatorLayerName);
             _indicators = panelTransform != null ? new IndicatorLayer(panelTransform) : null;
             Refresh();
         }

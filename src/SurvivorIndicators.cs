@@ -40,11 +40,11 @@ namespace RoR2CustomCrosshair
         private const float LogInterval = 0.5f;
 
         private BodyIndex _bodyIndex = BodyIndex.None;
-        private readonly string[] _loggedProgressRule = new string[2];
-        private readonly bool[] _loggedReady = new bool[2];
-        private readonly string[] _loggedCountRule = new string[2];
-        private readonly CountIndicatorState[] _loggedCount = new CountIndicatorState[2];
-        private readonly float[] _nextCountLog = new float[2];
+        private readonly string[] _loggedProgressRule = new string[IndicatorFrame.Channels];
+        private readonly bool[] _loggedReady = new bool[IndicatorFrame.Channels];
+        private readonly string[] _loggedCountRule = new string[IndicatorFrame.Channels];
+        private readonly CountIndicatorState[] _loggedCount = new CountIndicatorState[IndicatorFrame.Channels];
+        private readonly float[] _nextCountLog = new float[IndicatorFrame.Channels];
 
         internal TableIndicatorSource(string survivor, string bodyName, ProgressRule[] progress, CountRule[] counts)
         {
@@ -75,7 +75,7 @@ namespace RoR2CustomCrosshair
             int charge = 0;
             foreach (ProgressRule rule in _progress)
             {
-                if (charge >= 2)
+                if (charge >= IndicatorFrame.Channels)
                 {
                     break;
                 }
@@ -89,7 +89,7 @@ namespace RoR2CustomCrosshair
                 }
             }
 
-            while (charge < 2)
+            while (charge < IndicatorFrame.Channels)
             {
                 LogProgress(charge, null, default);
                 charge++;
@@ -98,7 +98,7 @@ namespace RoR2CustomCrosshair
             int count = 0;
             foreach (CountRule rule in _counts)
             {
-                if (count >= 2)
+                if (count >= IndicatorFrame.Channels)
                 {
                     break;
                 }
@@ -112,7 +112,7 @@ namespace RoR2CustomCrosshair
                 }
             }
 
-            while (count < 2)
+            while (count < IndicatorFrame.Channels)
             {
                 LogCount(count, null, default);
                 count++;
