@@ -12,12 +12,12 @@ internal sealed class BorderedRect
     private static readonly string[] SideNames = { "Top", "Bottom", "Left", "Right" };
 
     private readonly Image _fill;
-    private readonly Image[] _strips = new Image[4];
+    private readonly Image[] _strips = new Image[SideNames.Length];
 
     private BorderedRect(Transform layer, string name)
     {
         _fill = Find(layer, "Fill" + name);
-        for (int side = 0; side < 4; side++)
+        for (int side = 0; side < SideNames.Length; side++)
         {
             _strips[side] = Find(layer, "Outline" + name + SideNames[side]);
         }

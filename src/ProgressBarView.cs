@@ -11,7 +11,7 @@ internal sealed class ProgressBarView
 
     private readonly Image _background;
     private readonly Image _fill;
-    private readonly Image[] _strips = new Image[4];
+    private readonly Image[] _strips = new Image[StripNames.Length];
 
     internal ProgressBarView(Transform root)
     {

@@ -15,14 +15,14 @@ namespace RoR2CustomCrosshair
 
         private readonly BarsSettings _settings;
         // -x, +x, +y, -y
-        private readonly BorderedRect[] _arms = new BorderedRect[4];
+        private readonly BorderedRect[] _arms = new BorderedRect[ArmNames.Length];
 
         internal BarsLayer(Transform root, string layerName, BarsSettings settings)
         {
             _settings = settings;
             Transform layer = root.Find(layerName);
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < _arms.Length; i++)
             {
                 _arms[i] = BorderedRect.Bind(layer, ArmNames[i]);
             }
@@ -51,7 +51,7 @@ namespace RoR2CustomCrosshair
         {
             if (!Enabled)
             {
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < _arms.Length; i++)
                 {
                     _arms[i].Hide();
                 }
