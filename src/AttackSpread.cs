@@ -13,8 +13,8 @@ namespace RoR2CustomCrosshair
 
         internal static SpreadSample Bullet(GenericBulletBaseState state, float bloomDegrees, string context)
         {
-            float yawScale = Mathf.Max(state.spreadYawScale, state.spreadPitchScale);
-            return new SpreadSample((state.maxSpread + bloomDegrees) * yawScale, SpreadKind.Bloom, context);
+            float scale = Mathf.Max(state.spreadYawScale, state.spreadPitchScale);
+            return new SpreadSample((state.maxSpread + bloomDegrees) * scale, SpreadKind.Bloom, context);
         }
 
         internal static SpreadSample Projectile(GenericProjectileBaseState state, string context)

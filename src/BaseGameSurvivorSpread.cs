@@ -137,7 +137,7 @@ namespace RoR2CustomCrosshair
             float max = 0f;
             for (int i = 0; i < count; i++)
             {
-                float yaw = (float)Mathf.FloorToInt(i - (count - 1) / 2f) / (float)(count - 1)
+                float yaw = Mathf.FloorToInt(i - (count - 1) / 2f) / (float)(count - 1)
                             * EntityStates.Treebot.Weapon.FireSyringe.totalYawSpread;
                 max = Mathf.Max(max, Mathf.Abs(yaw));
             }

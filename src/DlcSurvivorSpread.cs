@@ -176,7 +176,7 @@ namespace RoR2CustomCrosshair
                 new AttackRule[]
                 {
                     new AttackRule(typeof(EntityStates.Enforcer.FireRiotShotgunShielded),
-                        (AttackEnvelope)ShieldedShotgunEnvelope)
+                        ShieldedShotgunEnvelope)
                 });
         }
 
@@ -184,18 +184,18 @@ namespace RoR2CustomCrosshair
             EntityStates.EntityState state,
             CharacterBody body)
         {
-            EntityStates.Enforcer.FireRiotShotgunShielded worker =
+            EntityStates.Enforcer.FireRiotShotgunShielded shotgun =
                 (EntityStates.Enforcer.FireRiotShotgunShielded)state;
-            float scale = Mathf.Max(worker.spreadYawScale, worker.spreadPitchScale);
+            float scale = Mathf.Max(shotgun.spreadYawScale, shotgun.spreadPitchScale);
             float bloomAngle = body.spreadBloomAngle;
             AnimationCurve curve = body.spreadBloomCurve;
             if (state.outer == null && curve != null && curve.length > 0)
             {
                 float endpoint = curve.Evaluate(1f);
                 float captureBloom = endpoint > 0f ? Mathf.Clamp01(bloomAngle / endpoint) : 0f;
-                bloomAngle = curve.Evaluate(Mathf.Clamp01(captureBloom + worker.bulletSpreadBloom));
+                bloomAngle = curve.Evaluate(Mathf.Clamp01(captureBloom + shotgun.bulletSpreadBloom));
             }
-            return new SpreadSample(bloomAngle * worker.maxSpread * scale,
+            return new SpreadSample(bloomAngle * shotgun.maxSpread * scale,
                 SpreadKind.Bloom, "Riot shotgun (shielded)");
         }
     }

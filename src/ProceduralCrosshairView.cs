@@ -119,12 +119,12 @@ namespace RoR2CustomCrosshair
         private PixelFrame CreateFrame(float pixelsPerUnit, Vector2 anchorScreen, Vector2 rootScreen)
         {
             float uiScale = Mathf.Min(Screen.width / ReferenceWidth, Screen.height / ReferenceHeight);
-            float precisionThickness = _innerBars.Enabled
+            float centerFraction = _innerBars.Enabled
                 ? PixelFrame.FractionFor(_innerBars.Thickness, uiScale)
                 : _outerBars.Enabled
                     ? PixelFrame.FractionFor(_outerBars.Thickness, uiScale)
                     : _centerDot.Enabled ? PixelFrame.FractionFor(_centerDot.Size, uiScale) : 0f;
-            return new PixelFrame(uiScale, pixelsPerUnit, precisionThickness, anchorScreen, rootScreen);
+            return new PixelFrame(uiScale, pixelsPerUnit, centerFraction, anchorScreen, rootScreen);
         }
 
         private float GetPixelsPerUnit(Canvas rootCanvas)

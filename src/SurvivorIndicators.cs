@@ -72,10 +72,10 @@ namespace RoR2CustomCrosshair
         {
             // Channels actually sampled (the gates below yield zero or one each): packing by channel keeps the renderer
             // from drawing a hole wherever a body's charge or laser gate is closed.
-            int charge = 0;
+            int progressChannel = 0;
             foreach (ProgressRule rule in _progress)
             {
-                if (charge >= IndicatorFrame.Channels)
+                if (progressChannel >= IndicatorFrame.Channels)
                 {
                     break;
                 }
@@ -83,22 +83,22 @@ namespace RoR2CustomCrosshair
                 if (rule.Read(body, out float progress, out bool ready))
                 {
                     ProgressIndicatorState state = new ProgressIndicatorState(progress, ready);
-                    frame.SetProgress(charge, state);
-                    LogProgress(charge, rule.Label, state);
-                    charge++;
+                    frame.SetProgress(progressChannel, state);
+                    LogProgress(progressChannel, rule.Label, state);
+                    progressChannel++;
                 }
             }
 
-            while (charge < IndicatorFrame.Channels)
+            while (progressChannel < IndicatorFrame.Channels)
             {
-                LogProgress(charge, null, default);
-                charge++;
+                LogProgress(progressChannel, null, default);
+                progressChannel++;
             }
 
-            int count = 0;
+            int countChannel = 0;
             foreach (CountRule rule in _counts)
             {
-                if (count >= IndicatorFrame.Channels)
+                if (countChannel >= IndicatorFrame.Channels)
                 {
                     break;
                 }
@@ -106,16 +106,16 @@ namespace RoR2CustomCrosshair
                 if (rule.Read(body, out int current, out int maximum))
                 {
                     CountIndicatorState state = new CountIndicatorState(current, maximum);
-                    frame.SetCount(count, state);
-                    LogCount(count, rule.Label, state);
-                    count++;
+                    frame.SetCount(countChannel, state);
+                    LogCount(countChannel, rule.Label, state);
+                    countChannel++;
                 }
             }
 
-            while (count < IndicatorFrame.Channels)
+            while (countChannel < IndicatorFrame.Channels)
             {
-                LogCount(count, null, default);
-                count++;
+                LogCount(countChannel, null, default);
+                countChannel++;
             }
         }
 

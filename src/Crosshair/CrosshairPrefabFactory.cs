@@ -234,7 +234,7 @@ namespace RoR2CustomCrosshair
             if (stripCounts)
             {
                 // Only the count displays go; the other displays stay on the art.
-                List<CrosshairController.SkillStockSpriteDisplay> survivors =
+                List<CrosshairController.SkillStockSpriteDisplay> keptDisplays =
                     new List<CrosshairController.SkillStockSpriteDisplay>();
                 foreach (CrosshairController.SkillStockSpriteDisplay display in controller.skillStockSpriteDisplays ?? Array.Empty<CrosshairController.SkillStockSpriteDisplay>())
                 {
@@ -249,11 +249,11 @@ namespace RoR2CustomCrosshair
                     }
                     else
                     {
-                        survivors.Add(display);
+                        keptDisplays.Add(display);
                     }
                 }
 
-                controller.skillStockSpriteDisplays = survivors.ToArray();
+                controller.skillStockSpriteDisplays = keptDisplays.ToArray();
             }
 
             // Hide every spread position before the controller forgets them.
